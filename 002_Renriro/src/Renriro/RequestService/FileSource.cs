@@ -1,0 +1,65 @@
+using System.IO;
+using Newtonsoft.Json;
+using LZ4;
+
+namespace Renriro.RequestService
+{
+    public class FileSource
+    {
+        /// <summary>
+        /// Reads from the current position in a single Read call and assumes the stream is seekable
+        /// so Length is known; a short read leaves trailing zero bytes.
+        /// </summary>
+        public static FileSource FromStream (string filename, Stream stream)
+        {
+            byte[] bytes = new byte [stream.Length];
+            stream.Read (bytes, 0, bytes.Length);
+
+            var source = new FileSource (filename, bytes, false);
+            return source;
+        }
+
+        public static FileSource FromArray (string filename, byte [] data)
+        {
+            var source = new FileSource (filename, data, false);
+            return source;
+        }
+
+        [JsonProperty]
+        public bool IsCompressed { get; internal set; }
+
+        [JsonProperty]
+        public string Filename { get; internal set; }
+
+        [JsonProperty]
+        public byte [] Data { get; internal set; }
+
+        FileSource (string filename, byte [] data, bool isDataCompressed)
+        {
+            Filename = filename;
+            Data = data;
+            IsCompressed = isDataCompressed;
+        }
+
+        public void Compress ()
+        {
+            if (IsCompressed)
+                return;
+
+            // The wrapped form carries the original length, so Decompress can restore it without
+            // the caller knowing the size.
+            Data = LZ4Codec.Wrap (Data, 0, int.MaxValue);
+            IsCompressed = true;
+        }
+
+        public void Decompress ()
+        {
+            // Both methods are idempotent, guarded by IsCompressed.
+            if (!IsCompressed)
+                return;
+
+            Data = LZ4Codec.Unwrap (Data, 0);
+            IsCompressed = false;
+        }
+    }
+}
