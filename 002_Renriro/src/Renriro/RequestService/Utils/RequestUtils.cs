@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
+using LZ4;
 
 
 namespace Renriro.RequestService.Utils
@@ -41,7 +42,8 @@ namespace Renriro.RequestService.Utils
         }
 
         /// <summary>
-        /// Produces UTF-8 JSON bytes; passing compressed as true throws.
+        /// Produces UTF-8 JSON bytes; passing compressed as true wraps them with LZ4, as
+        /// FileSource.Compress does.
         /// </summary>
         public static byte [] CreateBinaryContent (ClientRequestBase request, bool compressed = false)
         {
@@ -49,7 +51,7 @@ namespace Renriro.RequestService.Utils
             byte [] bytes = Encoding.UTF8.GetBytes(json);
             if (compressed)
             {
-                throw new NotImplementedException ();
+                return LZ4Codec.Wrap (bytes, 0, bytes.Length);
             }
             return bytes;
         }
