@@ -223,7 +223,7 @@ namespace Renriro
                 // past the layout's right edge.
                 SizeRequest request = child.Measure(Double.PositiveInfinity, height);
                 double childWidth = request.Request.Width;
-                Layout.LayoutChildIntoBoundingRegion(child, new Rectangle(x, y, childWidth, height));
+                LayoutChildIntoBoundingRegion(child, new Rectangle(x, y, childWidth, height));
                 // The next child starts where this one ends, so hidden children take no space.
                 x += childWidth;
             }

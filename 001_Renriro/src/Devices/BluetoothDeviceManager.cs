@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.Exceptions;
-using Plugin.BLE.Abstractions.Extensions;
 using Plugin.BLE.Abstractions.EventArgs;
 
 namespace Renriro.Devices
