@@ -101,19 +101,19 @@ namespace RalnoVia.NeverAlone.Droid
             base.OnRestart();
         }
 
-        public override void OnRestoreInstanceState(Bundle savedInstanceState, Android.OS.PersistableBundle persistentState)
+        protected override void OnRestoreInstanceState(Bundle savedInstanceState)
         {
-            base.OnRestoreInstanceState(savedInstanceState, persistentState);
+            base.OnRestoreInstanceState(savedInstanceState);
 
-            _currentInstanceId = persistentState.GetString("currentInstanceId", null);
+            _currentInstanceId = savedInstanceState.GetString("currentInstanceId", null);
         }
 
-        public override void OnSaveInstanceState(Bundle outState, Android.OS.PersistableBundle outPersistentState)
+        protected override void OnSaveInstanceState(Bundle outState)
         {
             // The id is written before the base call, together with the base state.
-            outPersistentState.PutString("currentInstanceId", _currentInstanceId);
+            outState.PutString("currentInstanceId", _currentInstanceId);
 
-            base.OnSaveInstanceState(outState, outPersistentState);
+            base.OnSaveInstanceState(outState);
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults)

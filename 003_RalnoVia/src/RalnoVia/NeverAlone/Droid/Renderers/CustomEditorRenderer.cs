@@ -3,11 +3,10 @@ using System.ComponentModel;
 using Xamarin.Forms.Platform.Android;
 using RalnoVia.NeverAlone.Controls;
 using Xamarin.Forms;
-using RalnoVia.NeverAlone.Forms.Renderers;
 using Android.Graphics.Drawables;
 using Android.Graphics;
-using Android.Text;
 
+[assembly: ExportRenderer(typeof(ExtendedEditorControl), typeof(RalnoVia.NeverAlone.Droid.Renderers.CustomEditorRenderer))]
 namespace RalnoVia.NeverAlone.Droid.Renderers
 {
     public class CustomEditorRenderer : EditorRenderer

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using RalnoVia.NeverAlone.Controls;
-using RalnoVia.NeverAlone.Forms.Renderers;
 using static Android.Views.View;
 using RalnoVia.NeverAlone.Devices;
 using RalnoVia.NeverAlone.Droid.Service;
@@ -12,6 +11,7 @@ using Com.Opentok.Android;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 
+[assembly: ExportRenderer(typeof(StreamingVideoView), typeof(RalnoVia.NeverAlone.Droid.Renderers.StreamingVideoViewRenderer))]
 namespace RalnoVia.NeverAlone.Droid.Renderers
 {
     /// <summary>

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace RalnoVia.NeverAlone.Controls
+{
+    /// <summary>
+    /// Where the platform shows the published video.
+    /// </summary>
+    public class StreamingVideoView : View
+    {
+    }
+}
