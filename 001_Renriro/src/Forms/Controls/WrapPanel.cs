@@ -189,16 +189,6 @@ namespace Renriro.Forms.Controls
                         currentLeft = newRight + ItemSpacing;
                         currentRowHeight = Math.Max(currentRowHeight, height);
                         currentIndex++;
-
-                        // The last visible child closes its row here. newRight leaves out the
-                        // trailing spacing.
-                        if (childIndex >= visibleCount - 1)
-                        {
-                            currentGroup.Top = currentTop;
-                            currentGroup.Width = newRight;
-                            currentGroup.Height = currentRowHeight;
-                            AdjustLayoutRowItemsAlignment(currentGroup);
-                        }
                     }
                     else
                     {
@@ -222,6 +212,17 @@ namespace Renriro.Forms.Controls
                         currentGroup.Regions.Add(new Rectangle(currentLeft, currentTop, width, height));
                         currentLeft = width + ItemSpacing;
                         currentRowHeight = height;
+                        currentIndex++;
+                    }
+
+                    // The last visible child closes its row here, whichever row it went to.
+                    // Taking the spacing off currentLeft leaves out the trailing spacing.
+                    if (childIndex >= visibleCount - 1)
+                    {
+                        currentGroup.Top = currentTop;
+                        currentGroup.Width = currentLeft - ItemSpacing;
+                        currentGroup.Height = currentRowHeight;
+                        AdjustLayoutRowItemsAlignment(currentGroup);
                     }
 
 
@@ -283,13 +284,6 @@ namespace Renriro.Forms.Controls
                         currentTop = newBottom + ItemSpacing;
                         currentRowWidth = Math.Max(currentRowWidth, width);
                         currentIndex++;
-                        if (childIndex >= visibleCount - 1)
-                        {
-                            currentGroup.Top = currentTop;
-                            currentGroup.Height = newBottom;
-                            currentGroup.Width = currentRowWidth;
-                            AdjustLayoutColumnItemsAlignment(currentGroup);
-                        }
                     }
                     else
                     {
@@ -309,6 +303,15 @@ namespace Renriro.Forms.Controls
                         currentGroup.Regions.Add(new Rectangle(currentLeft, currentTop, width, height));
                         currentTop = height + ItemSpacing;
                         currentRowWidth = width;
+                        currentIndex++;
+                    }
+
+                    if (childIndex >= visibleCount - 1)
+                    {
+                        currentGroup.Left = currentLeft;
+                        currentGroup.Height = currentTop - ItemSpacing;
+                        currentGroup.Width = currentRowWidth;
+                        AdjustLayoutColumnItemsAlignment(currentGroup);
                     }
 
 
