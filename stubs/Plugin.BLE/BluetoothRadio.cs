@@ -52,7 +52,7 @@ namespace Plugin.BLE.Abstractions
             return device;
         }
 
-        public void PutInRange(IDevice device)
+        public void BringBackInRange(IDevice device)
         {
             lock (InRange) InRange.Add((RadioDevice)device);
         }
