@@ -58,6 +58,8 @@ public class LayoutTests
     {
         var panel = new WrapPanel { Orientation = StackOrientation.Vertical, Children = { Box(20, 40), Box(30, 40), Box(20, 40) } };
 
+        panel.IsPlatformEnabled = true;
+        Assert.Equal(new Size(50, 80), panel.Measure(double.PositiveInfinity, 90).Request);
         Assert.Equal(new[] { new Rectangle(0, 0, 20, 40), new Rectangle(0, 40, 30, 40), new Rectangle(30, 0, 20, 40) },
             Arrange(panel, 100, 90));
     }

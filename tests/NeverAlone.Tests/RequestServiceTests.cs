@@ -107,6 +107,23 @@ public class RequestServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task CompressedFileSourceComesBackFromTheServer()
+    {
+        var data = new byte[1024];
+        for (int i = 0; i < data.Length; i++) data[i] = (byte)(i % 5);
+        var source = FileSource.FromArray("data.bin", data);
+        source.Compress();
+
+        var echo = await Client().CallAsync<Dictionary<string, FileSource>>("echo", "v1", "file", new Dictionary<string, object> { { "file", source } });
+        var file = echo.Result["file"];
+
+        Assert.Equal("data.bin", file.Filename);
+        Assert.True(file.IsCompressed);
+        file.Decompress();
+        Assert.Equal(data, file.Data);
+    }
+
+    [Fact]
     public void EpochConverterReadsNumbersAndStrings()
     {
         var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);

@@ -392,6 +392,13 @@ namespace Renriro.Forms.Controls
                 }
                 // The requested width is that of the widest group.
                 longestLength = itemsGroup.Max(g => g.Width);
+                // Vertical groups are columns, so the axes swap: the width spans from the first
+                // column's left to the last column's right, and the height is the tallest column.
+                if (Orientation == StackOrientation.Vertical)
+                {
+                    longestLength = itemsGroup.Last().Left + itemsGroup.Last().Width - itemsGroup.First().Left;
+                    sizeOfElements = itemsGroup.Max(g => g.Height);
+                }
             }
             // The minimum size in the request is always zero by zero.
             return new SizeRequest(new Size(longestLength, sizeOfElements),

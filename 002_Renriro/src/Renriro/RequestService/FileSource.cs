@@ -34,6 +34,7 @@ namespace Renriro.RequestService
         [JsonProperty]
         public byte [] Data { get; internal set; }
 
+        [JsonConstructor]
         FileSource (string filename, byte [] data, bool isDataCompressed)
         {
             Filename = filename;
