@@ -241,7 +241,7 @@ namespace Renriro
 
                 // The row's total width is the sum of the children's widths, and its height is the
                 // tallest child's minimum height.
-                SizeRequest request = child.Measure(Double.PositiveInfinity, minHeight);
+                SizeRequest request = child.Measure(Double.PositiveInfinity, heightConstraint);
                 minHeight = Math.Max(minHeight, request.Minimum.Height);
                 height = Math.Max(height, request.Minimum.Height);
                 width += request.Request.Width;
@@ -266,9 +266,8 @@ namespace Renriro
                 return null;
             }
             var packUri = PackUri.FromString(Source);
-            // Only forward slashes become dots here, unlike GetEmbeddedResourceName, which also
-            // converts backslashes.
-            var normalizedPath = packUri.ResourcePath.Replace('/', '.');
+            // Folder separators become dots, as in GetEmbeddedResourceName.
+            var normalizedPath = packUri.ResourcePath.Replace('\\', '.').Replace('/', '.');
             // When the named assembly is not loaded or the name is empty, the entry assembly is
             // tried next. If that is also unavailable, FromResource is called without an assembly.
             var asm = packUri.GetAssembly();

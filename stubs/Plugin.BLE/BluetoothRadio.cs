@@ -96,6 +96,8 @@ namespace Plugin.BLE.Abstractions
 
         public async Task StartScanningForDevicesAsync()
         {
+            if (_radio.State != BluetoothState.On)
+                throw new InvalidOperationException("Bluetooth is off.");
             var scan = new CancellationTokenSource();
             _scan = scan;
             List<RadioDevice> found;

@@ -84,6 +84,46 @@ public class BluetoothTests : IDisposable
     }
 
     [Fact]
+    public async Task AScanThatCannotStartAnswersItsCallbackAndEnds()
+    {
+        CrossBluetoothLE.Radio.Switch(false);
+        var answered = false;
+        try
+        {
+            BluetoothDeviceManager.FindDevice(Guid.NewGuid(), d => answered = d == null);
+            await Until(() => answered);
+        }
+        finally
+        {
+            CrossBluetoothLE.Radio.Switch(true);
+        }
+        Assert.False(BluetoothDeviceManager.IsScanning);
+    }
+
+    [Fact]
+    public async Task EachOfTwoConnectedDevicesIsDisconnectedAndReportedOnItsOwn()
+    {
+        var first = CrossBluetoothLE.Radio.PutInRange("First");
+        var second = CrossBluetoothLE.Radio.PutInRange("Second");
+        await BluetoothDeviceManager.ConnectToDeviceAsync(first);
+        await BluetoothDeviceManager.ConnectToDeviceAsync(second);
+
+        CrossBluetoothLE.Radio.DropConnection(first);
+        await BluetoothDeviceManager.ConnectToDeviceAsync(first);
+        await BluetoothDeviceManager.DisconnetFromDeviceAsync(second);
+        Assert.Equal(DeviceState.Connected, first.State);
+        Assert.Equal(DeviceState.Disconnected, second.State);
+
+        await BluetoothDeviceManager.ConnectToDeviceAsync(second);
+        BluetoothDeviceManager.DisconnetFromDevice(first);
+        await Until(() => first.State == DeviceState.Disconnected);
+        Assert.Equal(DeviceState.Connected, second.State);
+        Assert.Equal(new[] { BluetoothDeviceStatus.Connected, BluetoothDeviceStatus.Connected, BluetoothDeviceStatus.Connected,
+            BluetoothDeviceStatus.Disconnected, BluetoothDeviceStatus.Connected, BluetoothDeviceStatus.Disconnected }, _statuses);
+        await BluetoothDeviceManager.DisconnetFromDeviceAsync(second);
+    }
+
+    [Fact]
     public async Task ConnectingToADeviceOutOfRangeOrDisconnectingOneNeverConnectedChangesNothing()
     {
         var away = CrossBluetoothLE.Radio.PutInRange("Away");

@@ -14,6 +14,12 @@ public class LayoutTests
     // IsPlatformEnabled is what a platform renderer sets on the elements it draws.
     static BoxView Box(double width, double height) => new BoxView { WidthRequest = width, HeightRequest = height, IsPlatformEnabled = true };
 
+    /// <summary>As wide as the height it is given, like an image kept square.</summary>
+    class Square : View
+    {
+        protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint) => new SizeRequest(new Size(heightConstraint, heightConstraint));
+    }
+
     static Rectangle[] Arrange(Layout<View> panel, double width, double height)
     {
         panel.IsPlatformEnabled = true;
@@ -56,11 +62,11 @@ public class LayoutTests
     [Fact]
     public void WrapPanelVerticalStacksColumns()
     {
-        var panel = new WrapPanel { Orientation = StackOrientation.Vertical, Children = { Box(20, 40), Box(30, 40), Box(20, 40) } };
+        var panel = new WrapPanel { Orientation = StackOrientation.Vertical, Children = { Box(20, 40), Box(30, 40), Box(20, 40), Box(20, 60) } };
 
         panel.IsPlatformEnabled = true;
-        Assert.Equal(new Size(50, 80), panel.Measure(double.PositiveInfinity, 90).Request);
-        Assert.Equal(new[] { new Rectangle(0, 0, 20, 40), new Rectangle(0, 40, 30, 40), new Rectangle(30, 0, 20, 40) },
+        Assert.Equal(new Size(70, 80), panel.Measure(double.PositiveInfinity, 90).Request);
+        Assert.Equal(new[] { new Rectangle(0, 0, 20, 40), new Rectangle(0, 40, 30, 40), new Rectangle(30, 0, 20, 40), new Rectangle(50, 0, 20, 60) },
             Arrange(panel, 100, 90));
     }
 
@@ -82,9 +88,11 @@ public class LayoutTests
     {
         var hidden = Box(10, 10);
         hidden.IsVisible = false;
-        var layout = new CustomLayout { Children = { Box(30, 10), hidden, Box(50, 20) } };
+        var layout = new CustomLayout { Children = { Box(30, 10), hidden, Box(50, 20), new Square { IsPlatformEnabled = true } } };
 
-        Assert.Equal(new[] { new Rectangle(0, 0, 30, 60), new Rectangle(30, 0, 50, 60) }, Arrange(layout, 200, 60));
+        layout.IsPlatformEnabled = true;
+        Assert.Equal(new Size(140, 60), layout.Measure(200, 60).Request);
+        Assert.Equal(new[] { new Rectangle(0, 0, 30, 60), new Rectangle(30, 0, 50, 60), new Rectangle(80, 0, 60, 60) }, Arrange(layout, 200, 60));
     }
 
     [Fact]

@@ -76,22 +76,28 @@ namespace Renriro.Devices
         }
 
         /// <summary>
-        /// The handlers fire for any device the adapter reports; e is not checked against _device.
+        /// The adapter reports every device; only changes of the current device are passed on.
         /// </summary>
         private void _adapter_DeviceConnectionLost(object sender, DeviceErrorEventArgs e)
         {
+            if (e.Device.Id != _device.Id)
+                return;
             Status = BluetoothDeviceStatus.ConnectionLost;
             FireStateChangedEvent(BluetoothDeviceStatus.ConnectionLost);
         }
 
         private void _adapter_DeviceConnected(object sender, DeviceEventArgs e)
         {
+            if (e.Device.Id != _device.Id)
+                return;
             Status = BluetoothDeviceStatus.Connected;
             FireStateChangedEvent(BluetoothDeviceStatus.Connected);
         }
 
         private void _adapter_DeviceDisconnected(object sender, DeviceEventArgs e)
         {
+            if (e.Device.Id != _device.Id)
+                return;
             Status = BluetoothDeviceStatus.Disconnected;
             FireStateChangedEvent(BluetoothDeviceStatus.Disconnected);
         }

@@ -108,8 +108,7 @@ namespace Renriro.Devices
             IsScanning = false;
 
             // The callback is cleared after one call so each StartScan request with a callback is
-            // answered once. A scan ended through StopScan never reaches this handler, so a
-            // pending callback stays stored.
+            // answered once. A scan ended through StopScan answers it there instead.
             if (_scanCompletedCallback != null)
             {
                 _scanCompletedCallback(_deviceList.AsEnumerable());
@@ -145,7 +144,19 @@ namespace Renriro.Devices
             // raises ScanTimeoutElapsed.
             _adapter.ScanTimeout = timeOut;
 
-            await _adapter.StartScanningForDevicesAsync();
+            try
+            {
+                await _adapter.StartScanningForDevicesAsync();
+            }
+            catch (Exception)
+            {
+                // A scan that cannot start, for example while Bluetooth is off, ends as stopped,
+                // so later scans are not refused and a pending callback is answered.
+                IsScanning = false;
+                _scanCompletedCallback?.Invoke(_deviceList.AsEnumerable());
+                _scanCompletedCallback = null;
+                ScanStopped?.Invoke(null, EventArgs.Empty);
+            }
         }        
 
         static void FireServiceStateChanged(BluetoothState state)
@@ -166,12 +177,11 @@ namespace Renriro.Devices
             if (IsScanning)
                 return;
 
+            // IsScanning is set before the pool thread starts, so a second call refuses at once.
+            IsScanning = true;
             // FYI, we do not need to await this call 
             Task.Run(async () =>
             {
-                // IsScanning is set on the pool thread, so two StartScan calls close together can
-                // both see false and both start a scan.
-                IsScanning = true;
                 await ScanForDevices(scanMode);
             });
         }
@@ -180,9 +190,12 @@ namespace Renriro.Devices
             Task.Run(async () =>
             {
                 await _adapter.StopScanningForDevicesAsync();
-                // IsScanning is cleared only after the adapter confirms the stop, and ScanStopped
-                // fires after that.
+                // IsScanning is cleared only after the adapter confirms the stop; a pending
+                // callback is answered with the devices found so far, and ScanStopped fires after
+                // that.
                 IsScanning = false;
+                _scanCompletedCallback?.Invoke(_deviceList.AsEnumerable());
+                _scanCompletedCallback = null;
                 ScanStopped?.Invoke(null, EventArgs.Empty);
             });
         }
@@ -191,6 +204,8 @@ namespace Renriro.Devices
             await _adapter.StopScanningForDevicesAsync();
             // Unlike StopScan, this raises no ScanStopped event.
             IsScanning = false;
+            _scanCompletedCallback?.Invoke(_deviceList.AsEnumerable());
+            _scanCompletedCallback = null;
         }
 
         #region reconnect
@@ -320,8 +335,11 @@ namespace Renriro.Devices
                 return;
 
             // The device is removed from the record before the disconnect finishes, so a failed
-            // disconnect still leaves it treated as not connected.
+            // disconnect still leaves it treated as not connected. As in ConnectToDevice, the
+            // shared connection is re-pointed to the device first.
             _connectedDevices.Remove(device.Id);
+            if (_BTconnected.Id != device.Id)
+                BluetoothDeviceConnection.ChangeDevice(device);
             Task.Run(async () => { return await _BTconnected.Disconnect(); });
         }
         public static async Task DisconnetFromDeviceAsync(IDevice device)
@@ -333,6 +351,8 @@ namespace Renriro.Devices
                 return;
 
             _connectedDevices.Remove(device.Id);
+            if (_BTconnected.Id != device.Id)
+                BluetoothDeviceConnection.ChangeDevice(device);
             await _BTconnected.Disconnect();
         }
 
@@ -346,12 +366,14 @@ namespace Renriro.Devices
 
             // stop if already running 
             if (!IsScanning)
+            {
+                IsScanning = true;
                 // FYI, we do not need to await this call 
                 Task.Run(async () =>
                 {
-                    IsScanning = true;
                     await ScanForDevices(scanMode);
                 });
+            }
         }
 
         /// <summary>

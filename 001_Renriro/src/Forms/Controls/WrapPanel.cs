@@ -40,8 +40,8 @@ namespace Renriro.Forms.Controls
         public static readonly BindableProperty ItemSpacingProperty =
             BindableProperty.Create("ItemSpacing", typeof(double), typeof(WrapPanel), 0.0, propertyChanged: OnItemSpacingPropertyChanged);
 
-        public static readonly BindableProperty HorizontalContentAlignmentProperty = BindableProperty.Create<WrapPanel, LayoutAlignment>(p => p.HorizontalContentAlignment, LayoutAlignment.Start);
-        public static readonly BindableProperty VerticalContentAlignmentProperty = BindableProperty.Create<WrapPanel, LayoutAlignment>(p => p.VerticalContentAlignment, LayoutAlignment.Start);
+        public static readonly BindableProperty HorizontalContentAlignmentProperty = BindableProperty.Create<WrapPanel, LayoutAlignment>(p => p.HorizontalContentAlignment, LayoutAlignment.Start, propertyChanged: OnContentAlignmentPropertyChanged);
+        public static readonly BindableProperty VerticalContentAlignmentProperty = BindableProperty.Create<WrapPanel, LayoutAlignment>(p => p.VerticalContentAlignment, LayoutAlignment.Start, propertyChanged: OnContentAlignmentPropertyChanged);
 
         /// <summary>
         /// 外部控件发生变化，自己变化
@@ -63,6 +63,11 @@ namespace Renriro.Forms.Controls
             self.InvalidateMeasure();
         }
         private static void OnOrientationPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var self = (WrapPanel)bindable;
+            self.InvalidateMeasure();
+        }
+        private static void OnContentAlignmentPropertyChanged(BindableObject bindable, LayoutAlignment oldValue, LayoutAlignment newValue)
         {
             var self = (WrapPanel)bindable;
             self.InvalidateMeasure();
