@@ -151,5 +151,7 @@ public class RequestServiceTests : IDisposable
         Assert.False(source.IsCompressed);
         Assert.Equal(data, source.Data);
         Assert.Equal(data, FileSource.FromArray("a", data).Data);
+        var rest = new MemoryStream(data) { Position = 7 };
+        Assert.Equal(data[7..], FileSource.FromStream("rest.bin", rest).Data);
     }
 }

@@ -7,13 +7,13 @@ namespace Renriro.RequestService
     public class FileSource
     {
         /// <summary>
-        /// Reads from the current position in a single Read call and assumes the stream is seekable
-        /// so Length is known; a short read leaves trailing zero bytes.
+        /// Reads from the current position to the end of the stream.
         /// </summary>
         public static FileSource FromStream (string filename, Stream stream)
         {
-            byte[] bytes = new byte [stream.Length];
-            stream.Read (bytes, 0, bytes.Length);
+            var memory = new MemoryStream ();
+            stream.CopyTo (memory);
+            byte[] bytes = memory.ToArray ();
 
             var source = new FileSource (filename, bytes, false);
             return source;

@@ -184,8 +184,8 @@ namespace Renriro.RequestService
                 return FromUnixEpoch(d2);
             }
 
-            // nothing
-            return double.NaN;
+            // nothing: the epoch, as for a string that does not parse
+            return UnixEpochMinValue;
         }
 
         /// <summary>
