@@ -87,13 +87,18 @@ namespace Android.Hardware
 {
     public enum CameraFacing { Back = 0, Front = 1 }
 
-    /// <summary>The phone has a back camera (id 0) and a front camera (id 1).</summary>
+    /// <summary>
+    /// The phone's cameras by id: a back camera (id 0) and a front camera (id 1), unless the
+    /// caller that plays the phone fits others.
+    /// </summary>
     public class Camera : Java.Lang.Object
     {
-        public static int NumberOfCameras => 2;
+        public static CameraFacing[] Facings { get; set; } = { CameraFacing.Back, CameraFacing.Front };
+
+        public static int NumberOfCameras => Facings.Length;
 
         public static void GetCameraInfo(int cameraId, CameraInfo cameraInfo) =>
-            cameraInfo.Facing = cameraId == 1 ? CameraFacing.Front : CameraFacing.Back;
+            cameraInfo.Facing = Facings[cameraId];
 
         public class CameraInfo : Java.Lang.Object
         {

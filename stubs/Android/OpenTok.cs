@@ -79,8 +79,8 @@ namespace Com.Opentok.Android
         public bool PublishVideo { get; set; } = true;
         public bool IsPublishing { get; internal set; }
 
-        /// <summary>A new publisher starts on the front camera.</summary>
-        public int CameraId { get; private set; } = 1;
+        /// <summary>A new publisher starts on the front camera, or on the first if there is none.</summary>
+        public int CameraId { get; private set; } = Math.Max(0, Array.IndexOf(Camera.Facings, CameraFacing.Front));
 
         public global::Android.Views.View View { get; }
 

@@ -1,6 +1,8 @@
 using System.Linq;
+using System.Threading.Tasks;
 using Android.Content.PM;
 using Android.Graphics.Drawables;
+using Android.Hardware;
 using Android.Locations;
 using AndroidHost;
 using RalnoVia.NeverAlone;
@@ -124,6 +126,7 @@ public class AppTests
     [Fact]
     public void SwitchCameraTogglesAndDisconnectEnds()
     {
+        _phone.Command("tap Disconnect");
         _phone.Command("tap Connect");
         _phone.Command("allow");
 
@@ -135,6 +138,26 @@ public class AppTests
         _phone.Command("tap Disconnect");
         Assert.Equal(StreamingVideoService.OpenTokStatus.Disconnected, Video.OpenTokConnectionStatus);
         Assert.Contains("not publishing", _phone.Screen());
+    }
+
+    [Fact]
+    public void APhoneWithOnlyAFrontCameraKeepsItOnConnectAndSwitch()
+    {
+        Camera.Facings = new[] { CameraFacing.Front };
+        try
+        {
+            App.Instance.AppSettings.FrontCameraDefault = false;
+            _phone.Command("tap Connect");
+            _phone.Command("allow");
+            Assert.Contains("front camera", _phone.Screen());
+
+            Assert.True(Task.Run(() => _phone.Command("tap Switch camera")).Wait(5000));
+            Assert.Contains("front camera", _phone.Screen());
+        }
+        finally
+        {
+            Camera.Facings = new[] { CameraFacing.Back, CameraFacing.Front };
+        }
     }
 
     [Fact]

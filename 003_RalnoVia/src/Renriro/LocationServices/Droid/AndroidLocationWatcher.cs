@@ -44,6 +44,7 @@ namespace Renriro.LocationServices.Droid
 
         void IDisposable.Dispose()
         {
+            _coreLocationManager.RemoveUpdates(_locationListener);
             _coreLocationManager.Dispose();
             _coreLocationManager = null;
 

@@ -40,6 +40,10 @@ namespace RalnoVia.NeverAlone.Droid.Service
 
         public override void DisconnectToSession()
         {
+            // Nothing to end before the first connect.
+            if (_session == null)
+                return;
+
             OpenTokConnectionStatus = OpenTokStatus.Disconnecting;
             _session.Disconnect();
             // Without a view, a renderer created afterwards shows the placeholder and waits for
@@ -97,7 +101,7 @@ namespace RalnoVia.NeverAlone.Droid.Service
         /// <summary>
         /// Records the facing opposite the current camera, then cycles until a camera with that
         /// facing is active; a device may list several cameras per facing, so one cycle may not be
-        /// enough.
+        /// enough. A device without that facing comes back to its camera after one cycle per camera.
         /// </summary>
         public override void ChangeCamera()
         {
@@ -117,19 +121,21 @@ namespace RalnoVia.NeverAlone.Droid.Service
                     currentFacing = CameraFacing.Back;
                 }
 
+                int cycled = 0;
                 do
                 {
                     _mPublisher.CycleCamera();
                     GetCameraInfo(_mPublisher.CameraId, info);
-                } while (info.Facing != currentFacing);
+                    cycled++;
+                } while (info.Facing != currentFacing && cycled < NumberOfCameras);
             }
         }
 
         /// <summary>
         /// When front is the default, whatever camera is current is kept; otherwise cycles and
-        /// checks again until a back camera is active.
+        /// checks again until a back camera is active, or every camera has been tried.
         /// </summary>
-        private void SelectCamera()
+        private void SelectCamera(int cycled = 0)
         {
             CameraInfo info = new CameraInfo();
             GetCameraInfo(_mPublisher.CameraId, info);
@@ -144,10 +150,15 @@ namespace RalnoVia.NeverAlone.Droid.Service
             {
                 return;
             }
+            // Every camera has been tried and none faces back: keep the one started on.
+            else if (cycled >= NumberOfCameras)
+            {
+                return;
+            }
 
             // Otherwise swap to the correct camera. 
             _mPublisher.CycleCamera();
-            SelectCamera();
+            SelectCamera(cycled + 1);
         }
 
         private void MPublisher_CameraChanged(object sender, Publisher.CameraChangedEventArgs e)
@@ -157,6 +168,9 @@ namespace RalnoVia.NeverAlone.Droid.Service
 
         private void _session_Disconnected(object sender, Session.DisconnectedEventArgs e)
         {
+            // A session left behind by a reconnect must not mark the new one disconnected.
+            if (sender != _session)
+                return;
             OpenTokConnectionStatus = OpenTokStatus.Disconnected;
         }
 
