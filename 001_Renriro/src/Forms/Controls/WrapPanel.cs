@@ -70,7 +70,8 @@ namespace Renriro.Forms.Controls
         private static void OnContentAlignmentPropertyChanged(BindableObject bindable, LayoutAlignment oldValue, LayoutAlignment newValue)
         {
             var self = (WrapPanel)bindable;
-            self.InvalidateMeasure();
+            // The size stays the same, so the children are laid out again at once.
+            self.InvalidateLayout();
         }
 
         /// <summary>
