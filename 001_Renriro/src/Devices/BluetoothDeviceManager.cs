@@ -105,17 +105,25 @@ namespace Renriro.Devices
 
         private static void _adapter_ScanTimeoutElapsed(object sender, EventArgs e)
         {
+            EndScan();
+
+            ScanCompleted?.Invoke(null, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Ends a scan however it ended: timed out, stopped or unable to start.
+        /// </summary>
+        private static void EndScan()
+        {
             IsScanning = false;
 
             // The callback is cleared after one call so each StartScan request with a callback is
-            // answered once. A scan ended through StopScan answers it there instead.
+            // answered once, with the devices found so far.
             if (_scanCompletedCallback != null)
             {
                 _scanCompletedCallback(_deviceList.AsEnumerable());
                 _scanCompletedCallback = null;
             }
-
-            ScanCompleted?.Invoke(null, EventArgs.Empty);
         }
 
         private static void _adapter_DeviceDiscovered(object sender, DeviceEventArgs e)
@@ -152,9 +160,7 @@ namespace Renriro.Devices
             {
                 // A scan that cannot start, for example while Bluetooth is off, ends as stopped,
                 // so later scans are not refused and a pending callback is answered.
-                IsScanning = false;
-                _scanCompletedCallback?.Invoke(_deviceList.AsEnumerable());
-                _scanCompletedCallback = null;
+                EndScan();
                 ScanStopped?.Invoke(null, EventArgs.Empty);
             }
         }        
@@ -193,9 +199,7 @@ namespace Renriro.Devices
                 // IsScanning is cleared only after the adapter confirms the stop; a pending
                 // callback is answered with the devices found so far, and ScanStopped fires after
                 // that.
-                IsScanning = false;
-                _scanCompletedCallback?.Invoke(_deviceList.AsEnumerable());
-                _scanCompletedCallback = null;
+                EndScan();
                 ScanStopped?.Invoke(null, EventArgs.Empty);
             });
         }
@@ -203,9 +207,7 @@ namespace Renriro.Devices
         {
             await _adapter.StopScanningForDevicesAsync();
             // Unlike StopScan, this raises no ScanStopped event.
-            IsScanning = false;
-            _scanCompletedCallback?.Invoke(_deviceList.AsEnumerable());
-            _scanCompletedCallback = null;
+            EndScan();
         }
 
         #region reconnect
