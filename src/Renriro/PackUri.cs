@@ -162,8 +162,7 @@ namespace Renriro
             {
                 return null;
             }
-            var stream = assembly.GetManifestResourceStream(resourceName);
-            return stream;
+            return assembly.GetManifestResourceStream(resourceName);
         }
 
         /// <summary>
@@ -179,8 +178,7 @@ namespace Renriro
             {
                 return null;
             }
-            var stream = assembly.GetManifestResourceStream(resourceName);
-            return stream;
+            return assembly.GetManifestResourceStream(resourceName);
         }
 
         /// <summary>
@@ -279,8 +277,8 @@ namespace Renriro
             {
                 // GetEntryAssembly is found through reflection because the portable profile does
                 // not expose it directly.
-                var entryAssemblyProperty = typeof(System.Reflection.Assembly).GetTypeInfo().GetDeclaredMethod("GetEntryAssembly");
-                asm = (Assembly)entryAssemblyProperty.Invoke(null, new object[0]);
+                var entryAssemblyMethod = typeof(System.Reflection.Assembly).GetTypeInfo().GetDeclaredMethod("GetEntryAssembly");
+                asm = (Assembly)entryAssemblyMethod.Invoke(null, new object[0]);
 
                 if (asm == null)
                 {

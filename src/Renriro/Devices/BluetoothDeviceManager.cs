@@ -236,7 +236,7 @@ namespace Renriro.Devices
                     // successful connect or when the limit is reached.
                     if (reconectCount < 150)
                     {
-                        var res = Task.Run(async () =>
+                        Task.Run(async () =>
                         {
                             var result = await _BTconnected.Connect();
                             if (result)

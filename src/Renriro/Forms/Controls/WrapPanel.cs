@@ -248,7 +248,7 @@ namespace Renriro.Forms.Controls
             double currentLeft = 0.0;
             double currentTop = 0.0;
             int currentIndex = 0;
-            double currentRowWidth = 0.0;
+            double currentColumnWidth = 0.0;
 
             int childIndex = 0;
             int visibleCount = Children.Count(c => c.IsVisible);
@@ -288,7 +288,7 @@ namespace Renriro.Forms.Controls
 
                         currentGroup.Regions.Add(new Rectangle(currentLeft, currentTop, width, height));
                         currentTop = newBottom + ItemSpacing;
-                        currentRowWidth = Math.Max(currentRowWidth, width);
+                        currentColumnWidth = Math.Max(currentColumnWidth, width);
                         currentIndex++;
                     }
                     else
@@ -296,19 +296,19 @@ namespace Renriro.Forms.Controls
                         currentGroup.Left = currentLeft;
                         // Removes the trailing spacing added after the column's last item.
                         currentGroup.Height = currentTop - ItemSpacing;
-                        currentGroup.Width = currentRowWidth;
+                        currentGroup.Width = currentColumnWidth;
                         AdjustLayoutColumnItemsAlignment(currentGroup);
 
                         currentTop = 0.0;
                         currentIndex = 0;
                         // The next column starts after the widest item of this one plus spacing.
-                        currentLeft = currentLeft + currentRowWidth + ItemSpacing;
+                        currentLeft = currentLeft + currentColumnWidth + ItemSpacing;
 
                         currentGroup = new ItemsGroup();
                         groups.Add(currentGroup);
                         currentGroup.Regions.Add(new Rectangle(currentLeft, currentTop, width, height));
                         currentTop = height + ItemSpacing;
-                        currentRowWidth = width;
+                        currentColumnWidth = width;
                         currentIndex++;
                     }
 
@@ -316,7 +316,7 @@ namespace Renriro.Forms.Controls
                     {
                         currentGroup.Left = currentLeft;
                         currentGroup.Height = currentTop - ItemSpacing;
-                        currentGroup.Width = currentRowWidth;
+                        currentGroup.Width = currentColumnWidth;
                         AdjustLayoutColumnItemsAlignment(currentGroup);
                     }
 
@@ -378,9 +378,9 @@ namespace Renriro.Forms.Controls
         protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
         {
             var sizeOfElements = 0.0;
-            var accumulationOfSpacing = 0.0;
+            var minimumHeight = 0.0;
             var longestLength = 0.0;
-            var fitLength = 0.0;
+            var minimumWidth = 0.0;
 
             var itemsGroup = ComputeLayout(widthConstraint, heightConstraint);
             // No visible children gives a zero size request.
@@ -408,7 +408,7 @@ namespace Renriro.Forms.Controls
             }
             // The minimum size in the request is always zero by zero.
             return new SizeRequest(new Size(longestLength, sizeOfElements),
-                new Size(fitLength, accumulationOfSpacing));
+                new Size(minimumWidth, minimumHeight));
 
         }
 
