@@ -15,14 +15,12 @@ namespace Renriro.RequestService
             stream.CopyTo (memory);
             byte[] bytes = memory.ToArray ();
 
-            var source = new FileSource (filename, bytes, false);
-            return source;
+            return new FileSource (filename, bytes, false);
         }
 
         public static FileSource FromArray (string filename, byte [] data)
         {
-            var source = new FileSource (filename, data, false);
-            return source;
+            return new FileSource (filename, data, false);
         }
 
         [JsonProperty]

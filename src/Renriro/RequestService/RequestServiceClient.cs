@@ -9,14 +9,11 @@ namespace Renriro.RequestService
     /// </summary>
     public class RequestServiceClient
     {
-        /// <summary>
-        /// Must stay equal to the literal assigned in the constructor.
-        /// </summary>
-        public static string DefaultEndPointFormat { get { return "{ModuleName}/{VersionName}/{FunctionName}"; } }
+        public static string DefaultEndPointFormat { get { return ClientRequestBase.DefaultEndPointFormat; } }
 
         public RequestServiceClient()
         {
-            EndPointFormat = "{ModuleName}/{VersionName}/{FunctionName}";
+            EndPointFormat = DefaultEndPointFormat;
             // Passed unchanged to each request sent through the callback overloads.
             Timeout = -1;
             SerializationMode = RequestSerializationMode.Json;

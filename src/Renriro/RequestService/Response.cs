@@ -173,15 +173,13 @@ namespace Renriro.RequestService
         {
             if (reader.TokenType == JsonToken.Integer || reader.TokenType == JsonToken.Float)
             {
-                var d1 = Convert.ToDouble(reader.Value);
-                return FromUnixEpoch(d1);
+                return FromUnixEpoch(Convert.ToDouble(reader.Value));
             }
 
             // string
             if (reader.TokenType == JsonToken.String)
             {
-                var d2 = reader.Value as string;
-                return FromUnixEpoch(d2);
+                return FromUnixEpoch(reader.Value as string);
             }
 
             // nothing: the epoch, as for a string that does not parse
