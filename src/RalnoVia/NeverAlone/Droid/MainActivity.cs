@@ -65,8 +65,8 @@ namespace RalnoVia.NeverAlone.Droid
            
             // Pixels divided by density gives device-independent units. For example, 1080 px at
             // density 2.625 gives about 411.4.
-            formApp.DisplayScreenWidth = (double)Resources.DisplayMetrics.WidthPixels / (double)Resources.DisplayMetrics.Density;
-            formApp.DisplayScreenHeight = (double)Resources.DisplayMetrics.HeightPixels / (double)Resources.DisplayMetrics.Density;
+            formApp.DisplayScreenWidth = (double)Resources.DisplayMetrics.WidthPixels / Resources.DisplayMetrics.Density;
+            formApp.DisplayScreenHeight = (double)Resources.DisplayMetrics.HeightPixels / Resources.DisplayMetrics.Density;
             formApp.DisplayScaleFactor = Resources.DisplayMetrics.Density;
             formApp.OpenTokStreamingVideo = new Service.AndroidStreamingVideoService();
             // The GPS service is initialized before monitoring starts and before the shared app

@@ -26,10 +26,10 @@ namespace Renriro.LocationServices.Droid
                     location.Latitude,
                     location.Longitude,
                     location.Altitude,
-                    (double)location.Bearing,
-                    (double)location.Speed,
-                    (double)location.Accuracy,
-                    (double)location.Accuracy
+                    location.Bearing,
+                    location.Speed,
+                    location.Accuracy,
+                    location.Accuracy
                 )
             );
         }

@@ -40,18 +40,18 @@ namespace RalnoVia.NeverAlone.Droid.Renderers
             {
                 // The cast assumes the element is an ExtendedEditorControl; any other Editor
                 // throws here.
-                var _editor = (ExtendedEditorControl)Element;
+                var editor = (ExtendedEditorControl)Element;
 
-                if (_editor.HasRoundedCorner)
+                if (editor.HasRoundedCorner)
                 {
                     ApplyBorder();
                 }
 
                 //Editor doesn't have the Placeholder field, so just set this explicitly
-                if (!String.IsNullOrEmpty(_editor.Placeholder))
+                if (!String.IsNullOrEmpty(editor.Placeholder))
                 {
-                    Control.Hint = _editor.Placeholder;
-                    Control.SetHintTextColor(_editor.PlaceholderColor.ToAndroid());
+                    Control.Hint = editor.Placeholder;
+                    Control.SetHintTextColor(editor.PlaceholderColor.ToAndroid());
                 }
             }
         }
@@ -60,20 +60,20 @@ namespace RalnoVia.NeverAlone.Droid.Renderers
         {
             base.OnElementPropertyChanged(sender, e);
 
-            var _editor = (ExtendedEditorControl)Element;
+            var editor = (ExtendedEditorControl)Element;
 
             if (ExtendedEditorControl.PlaceholderProperty.PropertyName == e.PropertyName)
             {
-                Control.Hint = _editor.Placeholder;
+                Control.Hint = editor.Placeholder;
             }
             else if (ExtendedEditorControl.PlaceholderColorProperty.PropertyName == e.PropertyName)
             {
-                Control.SetHintTextColor(_editor.PlaceholderColor.ToAndroid());
+                Control.SetHintTextColor(editor.PlaceholderColor.ToAndroid());
             }
             else if (ExtendedEditorControl.HasRoundedCornerProperty.PropertyName == e.PropertyName)
             {
                 // Switches between the border drawable and the saved background.
-                if(_editor.HasRoundedCorner == true)
+                if(editor.HasRoundedCorner == true)
                 {
                     ApplyBorder();
                 }

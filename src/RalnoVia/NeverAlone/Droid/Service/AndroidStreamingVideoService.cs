@@ -108,17 +108,17 @@ namespace RalnoVia.NeverAlone.Droid.Service
             // Toggle between front and back camera
             if (_mPublisher != null)
             {
-                CameraFacing currentFacing;
+                CameraFacing wantedFacing;
                 CameraInfo info = new CameraInfo();
 
                 GetCameraInfo(_mPublisher.CameraId, info);
                 if (info.Facing == CameraFacing.Back)
                 {
-                    currentFacing = CameraFacing.Front;
+                    wantedFacing = CameraFacing.Front;
                 }
                 else
                 {
-                    currentFacing = CameraFacing.Back;
+                    wantedFacing = CameraFacing.Back;
                 }
 
                 int cycled = 0;
@@ -127,7 +127,7 @@ namespace RalnoVia.NeverAlone.Droid.Service
                     _mPublisher.CycleCamera();
                     GetCameraInfo(_mPublisher.CameraId, info);
                     cycled++;
-                } while (info.Facing != currentFacing && cycled < NumberOfCameras);
+                } while (info.Facing != wantedFacing && cycled < NumberOfCameras);
             }
         }
 
